@@ -1,5 +1,4 @@
 using LicensingTokenValidator.Client.LicensingTokenValidatorReference;
-using SaciEntities.Provider.ORM;
 using SaciEntities.Sessions;
 using SaciTokenUtils.Constants;
 using System;
