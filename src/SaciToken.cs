@@ -13,6 +13,7 @@ namespace SaciTokenUtils
     public class SaciToken
     {
         public DateTime CreatedOn;
+        internal double MinutosDescontados;
         private bool _IsValid;
 
         public SaciToken(SaciEntities.Sessions.Type appType, string tokenId, ValidateTokenResult tokenResult)

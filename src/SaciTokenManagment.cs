@@ -159,11 +159,12 @@ namespace SaciTokenUtils
         {
             if (appToken.ContainsKey(appType))
             {
-                // Time is measured from CreatedOn, which never changes, so each check subtracts
-                // the whole elapsed time again and repeated checks shorten the token faster than
-                // real time passes.
+                // Time is measured from CreatedOn; only the whole minutes not yet taken off are
+                // subtracted, so the token runs out as real time passes, however often it is checked.
                 TimeSpan timeDiff = SaciTokenManagment.Instance.GetNistTime().Subtract(appToken[appType].CreatedOn);
-                appToken[appType].Reduce(timeDiff.TotalMinutes);
+                double minutos = Math.Floor(timeDiff.TotalMinutes) - appToken[appType].MinutosDescontados;
+                appToken[appType].Reduce(minutos);
+                appToken[appType].MinutosDescontados += minutos;
                 return appToken[appType].IsValid;
             }
             return false;

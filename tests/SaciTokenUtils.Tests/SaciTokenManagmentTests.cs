@@ -85,6 +85,30 @@ namespace SaciTokenUtils.Tests
         }
 
         [Fact]
+        public void ValidarToken_TokenGuardado_ExpiraAlPasarSusMinutos()
+        {
+            // Checked every 10 minutes, then every 30 seconds: accepted until 60 minutes have passed.
+            foreach (int segundos in new[] { 600, 30 })
+            {
+                Servicio servicio = new Servicio();
+                Reloj reloj = new Reloj();
+                using (SaciTokenManagment manager = new SaciTokenManagment(servicio, reloj))
+                {
+                    DateTime inicio = reloj.Ahora;
+                    for (int t = 0; t < 3600; t += segundos)
+                    {
+                        reloj.Ahora = inicio.AddSeconds(t);
+                        manager.ValidarToken(Tipo, "A");
+                        Assert.Equal(60 - t / 60, manager.GetSaciToken(Tipo).ExpirationTime);
+                    }
+                    reloj.Ahora = inicio.AddMinutes(60);
+                    Assert.Equal("311", Codigo(() => manager.ValidarToken(Tipo, "A")));
+                    Assert.Equal(1, servicio.Llamadas);
+                }
+            }
+        }
+
+        [Fact]
         public void SaciToken_Reduce_RedondeaHaciaArribaYExpiraEnCero()
         {
             using (new SaciTokenManagment(new Servicio(), new Reloj()))
