@@ -65,10 +65,10 @@ namespace SaciTokenUtils
 
         private double getLocalVsInetDiff()
         {
-            // Whole-minute distance between local time and the stored time, rounded up; squaring
-            // and then taking the root turns -3 into 3.
+            // Whole-minute distance between local time and the stored time, rounded up; the
+            // absolute value turns -3 into 3.
             var r = Math.Ceiling(DateTime.Now.Subtract(nisDate).TotalMinutes);
-            r = r != 0 ? Math.Sqrt(Math.Pow(r, 2)) : r;
+            r = Math.Abs(r);
             return Math.Ceiling(r);
         }
 
