@@ -42,7 +42,7 @@ namespace SaciTokenUtils
             lock (syncLock)
             {
                 dateProvider = _dateProvider;
-                tokenService = tokenService ?? _tokenService;
+                tokenService = _tokenService;
                 appToken = new Dictionary<SaciEntities.Sessions.Type, SaciToken>();
                 // The first instance constructed becomes Instance, including one built by hand
                 // with test doubles.
@@ -80,13 +80,13 @@ namespace SaciTokenUtils
                     if (ex.Message.Contains("desencrip"))
                    {
                         Console.WriteLine("{0}: {1}", "Error en validación de token", "311", ex.Message);
-                        serviceResult = serviceResult ?? new ValidateTokenResult { IsValid = false, ExpirationTime = 0 };
+                        serviceResult = new ValidateTokenResult { IsValid = false, ExpirationTime = 0 };
                         throw new SaciTokenException(ErrorMessages.MSG_TOKEN_INVALIDO, "311", ex);
                     }
                     else
                     {
                         Console.WriteLine("{0}: {1}", "Error con el servicio de validación", ex.Message);
-                        serviceResult = serviceResult ?? new ValidateTokenResult { IsValid = false, ExpirationTime = 0 };
+                        serviceResult = new ValidateTokenResult { IsValid = false, ExpirationTime = 0 };
                         throw new SaciTokenException(ErrorMessages.MSG_TOKEN_ERROR_SERVICIO, "312", ex);
                     }
                 }
