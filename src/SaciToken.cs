@@ -37,7 +37,7 @@ namespace SaciTokenUtils
             {
                 // A token the service accepted still counts as invalid once its remaining minutes
                 // reach zero or below.
-                return _IsValid ? ExpirationTime > 0 : _IsValid;
+                return _IsValid && ExpirationTime > 0;
             }
         }
         public double ExpirationTime { get; private set; }
